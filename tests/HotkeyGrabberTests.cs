@@ -69,6 +69,12 @@ namespace MHook.Tests
             Assert.Equal(hotkey, grabber.Hotkey);
         }
 
+        private void pointAt(Point point)
+        {
+            xdotool("mousemove " + point.X + " " + point.Y);
+            pump(300);
+        }
+
         [Fact]
         public void KeyboardHotkeyShowsModifiersInOrderAndSumsTheValue()
         {
