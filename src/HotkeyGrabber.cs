@@ -28,6 +28,11 @@ namespace MHook
             {
                 components.Dispose();
             }
+            // the hooks are global, so they must not outlive the control
+            if (disposing && isRunning)
+            {
+                Stop();
+            }
             base.Dispose(disposing);
         }
 

@@ -123,6 +123,9 @@ namespace MHook.Tests
             Assert.False(grabber.isRunning);
             xdotool("key b");
             assertUnchanged("Press hotkeys...", 0);
+            grabber.Start();
+            form.Dispose();
+            Assert.False(grabber.isRunning);
         }
 
         [Fact]
