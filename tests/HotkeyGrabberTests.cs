@@ -24,8 +24,6 @@ namespace MHook.Tests
 
         public void Dispose()
         {
-            if (grabber.isRunning)
-                grabber.Stop();
             form.Dispose();
         }
 
